@@ -29,8 +29,8 @@ namespace TorleVio
 
             AuthenticationResult authResult = null;
             IPublicClientApplication app = App.PublicClientApp;
-            var firstAccount = await app.GetAccountsAsync();
-            IAccount acc = firstAccount.FirstOrDefault();
+            var accounts = await app.GetAccountsAsync();
+            IAccount acc = accounts.FirstOrDefault();
 
             if (promptConsent)
             {
