@@ -9,7 +9,7 @@ using Xunit;
 namespace TorleVio
 {
     /// <summary>
-    /// The jobs as WN calls them, against the stand-in of stubs/run. App keeps one cache per process, so they share it.
+    /// The calls as WN makes them, against the stand-in of stubs/run. App keeps one cache per process, so they share it.
     /// </summary>
     public class ExternalAppInteractionTests
     {
